@@ -141,8 +141,8 @@ namespace unSTUFFgui
             // The trailing separator stops a sibling such as "C:\\Game2" from passing as inside
             // "C:\\Game".
             string root = Path.GetFullPath(baseDir.Length == 0 ? "." : baseDir);
-            if (!root.EndsWith("\\"))
-                root += "\\";
+            if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                root += Path.DirectorySeparatorChar;
             return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
         /// <summary>
