@@ -9,7 +9,7 @@ namespace unSTUFFgui
     /// </summary>
     class MainForm : Form
     {
-        internal Label game = new Label();
+        Label game = new Label();
         internal ListBox list = new ListBox();
         internal CheckBox keep = new CheckBox();
         internal TextBox log = new TextBox();
