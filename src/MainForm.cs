@@ -46,11 +46,11 @@ namespace unSTUFFgui
             Load += delegate { Start(List); };
         }
         /// <summary>
-        /// Keeps the game folder with a trailing \, as Cleanup joins it to the names as they are.
+        /// Keeps the game folder and lists its archive anew.
         /// </summary>
         internal void Game(string path)
         {
-            Program.config.SetValue(Program.dir, path + "\\");
+            Program.config.SetValue(Program.dir, path);
             game.Text = Program.config.GetValue(Program.dir);
             Start(List);
         }

@@ -52,9 +52,8 @@ namespace unSTUFFgui
                 {
                     Program.WriteLine("Extracting " + fn.Trim('\0'));
                     Everything.BaseStream.Seek(fa, SeekOrigin.Begin); // go to the location of the file
-                    // This assumes every name contains a backslash. A name without one makes
-                    // LastIndexOf return -1, and Substring then throws.
-                    if (!Directory.Exists(Dir + s.Substring(0, s.LastIndexOf('\\')))) // see if the directory exists
+                    // A name without a backslash sits at the root and has no folder to make.
+                    if (s.Contains("\\") && !Directory.Exists(Dir + s.Substring(0, s.LastIndexOf('\\')))) // see if the directory exists
                         makeDir(Dir+s.Substring(0, s.LastIndexOf('\\'))); // make the directory
 
                     BinaryWriter output = new BinaryWriter(File.Open(Dir + s, FileMode.Create)); // open the output file
@@ -88,9 +87,9 @@ namespace unSTUFFgui
                 // folder. Two entries with the same file name therefore overwrite each other.
                 if (args.Contains(s.ToUpper()))
                 {
-                    // The kept name starts at the last backslash, so it still begins with one,
-                    // e.g. "a\\b.txt" gives "\\b.txt".
-                    string name = s.Substring(s.LastIndexOf('\\'), s.Length - s.LastIndexOf('\\'));
+                    // The kept name follows the last backslash, e.g. "a\\b.txt" gives "b.txt"; a
+                    // name without one is kept whole.
+                    string name = s.Substring(s.LastIndexOf('\\') + 1);
                     if (!IsWithin(Dir, Dir + name))
                         continue;
                     Program.WriteLine("Extracting " + fn.Trim('\0'));
@@ -171,10 +170,10 @@ namespace unSTUFFgui
             ArrayList names = GetFiles();
             foreach(string s in names)
             {
-                if(IsWithin(Program.config.GetValue(Program.dir), Program.config.GetValue(Program.dir) + s) && File.Exists(Program.config.GetValue(Program.dir)+s))
+                if(IsWithin(Program.config.GetValue(Program.dir), Program.config.GetValue(Program.dir) + "\\" + s) && File.Exists(Program.config.GetValue(Program.dir) + "\\" + s))
                 {
-                    Program.WriteLine("Deleting "+Program.config.GetValue(Program.dir)+s+"...");
-                    File.Delete(Program.config.GetValue(Program.dir) + s);
+                    Program.WriteLine("Deleting "+Program.config.GetValue(Program.dir)+"\\"+s+"...");
+                    File.Delete(Program.config.GetValue(Program.dir) + "\\" + s);
                 }
             }
         }

@@ -90,8 +90,8 @@ namespace unSTUFFgui
         [InlineData(false)]
         public void ExtractWritesTheSelectedEntries(bool keepFolders)
         {
-            MainForm f = Open(NewGame("DATA\\TEXT\\A.TXT", "DATA\\B.BIN", "DATA\\C.TXT", "..\\EVIL.TXT"));
-            foreach (int i in new[] { 0, 1, 3 })
+            MainForm f = Open(NewGame("DATA\\TEXT\\A.TXT", "DATA\\B.BIN", "DATA\\C.TXT", "..\\EVIL.TXT", "ROOT.TXT"));
+            foreach (int i in new[] { 0, 1, 3, 4 })
                 f.list.SetSelected(i, true);
             f.keep.Checked = keepFolders;
             string top = NewDir(), to = Path.Combine(top, "out");
@@ -102,7 +102,8 @@ namespace unSTUFFgui
             string b = keepFolders ? Path.Combine(to, "DATA", "B.BIN") : Path.Combine(to, "B.BIN");
             Assert.Equal("DATA\\TEXT\\A.TXT", File.ReadAllText(a));
             Assert.Equal("DATA\\B.BIN", File.ReadAllText(b));
-            Assert.Equal(keepFolders ? 2 : 3, Directory.GetFiles(to, "*", SearchOption.AllDirectories).Length);
+            Assert.Equal("ROOT.TXT", File.ReadAllText(Path.Combine(to, "ROOT.TXT"))); // a name with no folder
+            Assert.Equal(keepFolders ? 3 : 4, Directory.GetFiles(to, "*", SearchOption.AllDirectories).Length);
             Assert.Equal(new[] { to }, Directory.GetFileSystemEntries(top)); // nothing outside
             if (!keepFolders)
                 Assert.Equal("..\\EVIL.TXT", File.ReadAllText(Path.Combine(to, "EVIL.TXT")));
