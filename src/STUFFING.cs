@@ -153,11 +153,11 @@ namespace unSTUFFgui
             // Each step creates the next prefix, e.g. "A\\B" creates "A\\" and then "A\\B\\".
             string[] dirs = s.Split('\\');
             string directory = "";
-            foreach (string reee in dirs)
+            foreach (string part in dirs)
             {
-                if (!Directory.Exists(directory + reee + "\\"))
-                    Directory.CreateDirectory(directory + reee + "\\");
-                directory += reee + "\\";
+                if (!Directory.Exists(directory + part + "\\"))
+                    Directory.CreateDirectory(directory + part + "\\");
+                directory += part + "\\";
             }
         }
         /// <summary>
