@@ -45,7 +45,6 @@ namespace unSTUFFgui
                 uint ft = Everything.ReadUInt32(); // timestamp, can be anything in this implementation
                 long np = Everything.BaseStream.Position; // save our current position so we can get back here to read the next file.
                 string s = fn.Trim('\0'); // get just the string
-                string[] parts = s.Split('.');// split name and extension
                 // Matching is against upper-cased names, so the caller's list must be upper case
                 // too. An entry whose path would land outside the target folder is skipped.
                 if(args.Contains(s.ToUpper()) && IsWithin(Dir, Dir + s))
@@ -82,7 +81,6 @@ namespace unSTUFFgui
                 uint ft = Everything.ReadUInt32(); // timestamp, can be anything in this implementation
                 long np = Everything.BaseStream.Position; // save our current position so we can get back here to read the next file.
                 string s = fn.Trim('\0'); // get just the string
-                string[] parts = s.Split('.');// split name and extension
                 // Flat mode drops the folder part and writes every match straight into the target
                 // folder. Two entries with the same file name therefore overwrite each other.
                 if (args.Contains(s.ToUpper()))
